@@ -151,7 +151,7 @@ namespace Landmark.ImageService
         /// 
         /// </summary>
         private string _securitySalt =
-                "YOUR_SECURITY_SALT";
+                ConfigurationManager.AppSettings["SecuritySalt"];
         #endregion
     }
 }

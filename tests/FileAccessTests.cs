@@ -36,6 +36,12 @@ namespace Landmark.ImageService.Tests
             Assert.Equal("Invalid Security Token", Assert.ThrowsAny<FaultException>(call).Message);
         }
 
+        private static string UserToken(string salt, string user)
+        {
+            using (var sha256 = SHA256.Create())
+                return Convert.ToBase64String(sha256.ComputeHash(Encoding.UTF8.GetBytes(salt + user + salt)));
+        }
+
         [Fact]
         public void ProgramStartedWithUseTokenServesOnlyTheTokenOperations()
         {
@@ -45,7 +51,8 @@ namespace Landmark.ImageService.Tests
             File.Copy(program, copy);
             File.WriteAllText(copy + ".config", File.ReadAllText(program + ".config")
                 .Replace("\"UseToken\" value=\"false\"", "\"UseToken\" value=\"true\"")
-                .Replace("\"ServiceToken\" value=\"\"", "\"ServiceToken\" value=\"secret\""));
+                .Replace("\"ServiceToken\" value=\"\"", "\"ServiceToken\" value=\"secret\"")
+                .Replace("\"SecuritySalt\" value=\"YOUR_SECURITY_SALT\"", "\"SecuritySalt\" value=\"pepper\""));
             var start = new ProcessStartInfo("mono", copy) { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process process = Process.Start(start))
             {
@@ -57,6 +64,8 @@ namespace Landmark.ImageService.Tests
                     Assert.Null(_client.GetFile(copy));
                     _client.SaveFileWithToken(_share, "sub/a.bin", Bytes, "anyone", "secret");
                     Assert.Equal(Bytes, _client.GetFileWithToken(_share + "sub/a.bin", "anyone", "secret"));
+                    Assert.Equal(Bytes, _client.GetFileWithToken(_share + "sub/a.bin", "ann", UserToken("pepper", "ann")));
+                    AssertInvalidToken(() => _client.GetFileWithToken(_share + "sub/a.bin", "ann", UserToken("YOUR_SECURITY_SALT", "ann")));
                 }
                 finally
                 {
@@ -89,9 +98,7 @@ namespace Landmark.ImageService.Tests
         [Fact]
         public void UserTokenIsAcceptedForItsOwnUserOnly()
         {
-            string token;
-            using (var sha256 = SHA256.Create())
-                token = Convert.ToBase64String(sha256.ComputeHash(Encoding.UTF8.GetBytes("YOUR_SECURITY_SALT" + "ann" + "YOUR_SECURITY_SALT")));
+            string token = UserToken("YOUR_SECURITY_SALT", "ann");
             _client.SaveFileWithToken(_share, "sub/a.bin", Bytes, "ann", token);
             Assert.Equal(Bytes, _client.GetFileWithToken(_share + "sub/a.bin", "ann", token));
             AssertInvalidToken(() => _client.GetFileWithToken(_share + "sub/a.bin", "bob", token));
