@@ -20,8 +20,8 @@ namespace Landmark.ImageService
         public void SaveFile(string share, string file, byte[] ba)
         {
             if (UseToken()) return;
-            FileInfo fiok = new FileInfo(share + file);
-            if (!fiok.Directory.Exists) Directory.CreateDirectory(fiok.DirectoryName);
+            FileInfo fileInfo = new FileInfo(share + file);
+            if (!fileInfo.Directory.Exists) Directory.CreateDirectory(fileInfo.DirectoryName);
             if (ba != null) File.WriteAllBytes(share + file, ba);
         }
 
@@ -47,8 +47,8 @@ namespace Landmark.ImageService
             if (!ValidateLogin(token, username)) 
                 throw new Exception("Invalid Security Token");
 
-            FileInfo fiok = new FileInfo(share + file);
-            if (!fiok.Directory.Exists) Directory.CreateDirectory(fiok.DirectoryName);
+            FileInfo fileInfo = new FileInfo(share + file);
+            if (!fileInfo.Directory.Exists) Directory.CreateDirectory(fileInfo.DirectoryName);
             if (ba != null) File.WriteAllBytes(share + file, ba);
         }
 
@@ -128,10 +128,10 @@ namespace Landmark.ImageService
             // access.  This token must be uniquely identifiable
             // so every request needs to generate the same token
             string tokenSource = _securitySalt + userName + _securitySalt;
-            var tokenBytes = Hash.CreateSHA256(
+            var tokenHash = Hash.CreateSHA256(
                                     Encoding.UTF8.GetBytes(tokenSource));
 
-            return Convert.ToBase64String(tokenBytes.SHA256);
+            return Convert.ToBase64String(tokenHash.SHA256);
         }
 
         #region "Private variables"
